@@ -296,7 +296,7 @@ public class Thing_MarySueCorpse : ThingWithComps
             {
                 var compQuality = newApparel.TryGetComp<CompQuality>();
                 if (compQuality != null)
-                    newApparel.compQuality.SetQuality(quality, ArtGenerationContext.Colony);
+                    compQuality.SetQuality(quality, ArtGenerationContext.Colony);
             }
             else
             {

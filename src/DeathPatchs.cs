@@ -1,8 +1,8 @@
 /*
  * Postfixes RimWorld's death and downed thought generation. When a humanlike pawn of the Fairy
  * xenotype dies, a MarySue_DeathHappyThought about her is queued for all colonists. Downed events
- * and other xenotypes are left untouched. A startup static constructor applies every Harmony patch
- * in the assembly.
+ * and other xenotypes are left untouched. A startup static constructor applies this patch alone, so
+ * that it runs once per death beside the other startup class's patch.
  */
 using HarmonyLib;
 using RimWorld;
@@ -43,7 +43,7 @@ namespace MarySue
         static ModInitializer()
         {
             var harmony = new Harmony("MarySueRace.DeathPatch");
-            harmony.PatchAll(Assembly.GetExecutingAssembly());
+            harmony.CreateClassProcessor(typeof(Patch_GetThoughts)).Patch();
         }
     }
 }

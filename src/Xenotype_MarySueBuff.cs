@@ -2,7 +2,8 @@
  * Gives pawns a chance to avoid damage. A Harmony prefix on Thing.TakeDamage adds up dodgeChance
  * over every hediff on the pawn that has a HediffComp_FairyDanceInspire. On a successful roll it
  * sets the damage amount to zero and shows "Miss" above the pawn. The comp only exposes its
- * properties to the prefix, and a startup static constructor applies the patches.
+ * properties to the prefix, and a startup static constructor applies that prefix alone, so each hit
+ * rolls the dodge once.
  */
 using HarmonyLib;
 using RimWorld;
@@ -82,7 +83,7 @@ namespace MarySue
         static DodgePatch()
         {
             var harmony = new Harmony("MarySueRace.DodgePatch");
-            harmony.PatchAll();
+            harmony.CreateClassProcessor(typeof(Patch_ThingTakeDamage)).Patch();
         }
     }
 }

@@ -391,8 +391,8 @@ public class Thing_MarySueCorpse : ThingWithComps
         Scribe_Collections.Look(ref allGeneDefNames, "allGeneDefNames", LookMode.Value);
         Scribe_Collections.Look(ref skillLevels, "skillLevels", LookMode.Value);
         Scribe_Collections.Look(ref skillPassions, "skillPassions", LookMode.Value);
-        Scribe_Collections.Look(ref originalHediff, "originalHediff", LookMode.Value);
-        Scribe_Collections.Look(ref originalApparel, "originalApparel", LookMode.Value);
+        Scribe_Collections.Look(ref originalHediff, "originalHediff", LookMode.Deep);
+        Scribe_Collections.Look(ref originalApparel, "originalApparel", LookMode.Deep);
         Scribe_Values.Look(ref ticksUntilResurrect, "ticksUntilResurrect", -1);
         Scribe_Values.Look(ref resurrected, "resurrected", false);
     }

@@ -37,6 +37,7 @@ void Run(string[] w)
             GenSpawn.Spawn(pawn, Cell(w[2]), map);
             break;
         case "hediff": PawnNamed(w[1]).health.AddHediff(HediffMaker.MakeHediff(Named<HediffDef>(w[2]), PawnNamed(w[1]))); break;
+        case "gene": PawnNamed(w[1]).genes.AddGene(Named<GeneDef>(w[2]), true); break;
         case "tick": for (int i = int.Parse(w[1]); i > 0; i--) Find.TickManager.DoSingleTick(); break;
         case "kill": PawnNamed(w[1]).Kill(null); break;
         case "damage": ThingNamed(w[1]).TakeDamage(new DamageInfo(Named<DamageDef>("Bullet"), float.Parse(w[2]))); break;
@@ -46,7 +47,7 @@ void Run(string[] w)
         case "list": map.things.ForEach(thing => Console.WriteLine(Describe(thing))); break;
         case "save": Scribe.SaveMap(map, w[1]); break;
         case "load": Scribe.LoadMap(map, w[1]); break;
-        default: Console.WriteLine($"unknown command {w[0]}; commands: spawn hediff tick kill damage cast list save load"); break;
+        default: Console.WriteLine($"unknown command {w[0]}"); break;
     }
 }
 
@@ -60,7 +61,7 @@ string Describe(Thing thing)
     var text = $"{thing.LabelShort} [{thing.def}] at {thing.Position}, hit points {thing.HitPoints} {thing.GetInspectString()}";
     if (thing is not Pawn p) return text;
     string Join<T>(IEnumerable<T> items) => string.Join(", ", items);
-    return text + $"\n  {p.gender}, {p.ageTracker.AgeBiologicalTicks / 3600000} years, {p.Faction?.def.label}, xenotype {p.genes.Xenotype}, genes: {Join(p.genes.GenesListForReading.Select(g => g.def))}"
+    return text + $"\n  xenotype {p.genes.Xenotype}, genes: {Join(p.genes.GenesListForReading.Select(g => g.def))}"
         + $"\n  hediffs: {Join(p.health.hediffSet.hediffs.Select(h => h.def))}; skills: {Join(p.skills.skills.Select(s => $"{s.def} {s.Level}"))}"
         + $"\n  apparel: {Join(p.apparel.WornApparel.Select(a => $"{a.def} of {a.Stuff}, {a.TryGetComp<CompQuality>()?.Quality}"))}; abilities: {Join(p.abilities.abilities.Select(a => a.def))}"
         + $"\n  memories: {Join(p.memories)}";

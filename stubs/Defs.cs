@@ -109,13 +109,14 @@ public static class ParseHelper
         if (type == typeof(Type)) return GenTypes.GetTypeInAnyAssembly(text);
         if (type.IsEnum) return Enum.Parse(type, text);
         if (typeof(Def).IsAssignableFrom(type)) return GenDefDatabase.GetDef(type, text);
-        return Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
+        if (type.IsPrimitive || type == typeof(string)) return Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
+        Log.Error($"Cannot read a {type.Name} from \"{text}\".");
+        return null;
     }
 }
 
 public static class DirectXmlToObject
 {
-    // Def references wait until every def is read, so a def may name one from a later file.
     private static readonly List<Action> crossRefs = new();
 
     public static object ObjectFromXml(XElement node, Type type)
@@ -178,7 +179,6 @@ public static class PlayDataLoader
         DirectXmlToObject.ResolveCrossRefs();
 
         var types = assemblies.SelectMany(a => a.GetTypes()).ToList();
-        // A def that the Defs lack leaves its field null.
         foreach (var type in types.Where(t => t.IsDefined(typeof(RimWorld.DefOf))))
             foreach (var field in type.GetFields(BindingFlags.Public | BindingFlags.Static))
                 field.SetValue(null, GenDefDatabase.GetDef(field.FieldType, field.Name, false));

@@ -24,7 +24,6 @@ public class Pawn : ThingWithComps
     public Pawn_AbilityTracker abilities;
     public Pawn_SkillTracker skills = new();
     public Pawn_AgeTracker ageTracker = new();
-    // There is no mood: the thoughts given stay here.
     public List<ThoughtToAddToAll> memories = new();
 
     public Pawn()
@@ -271,7 +270,11 @@ public static class PawnGenerator
             pawn.skills.skills.Add(new SkillRecord { def = skillDef, Level = Rand.RangeInclusive(0, 12) });
         var stuffs = DefDatabase<ThingDef>.AllDefs.Where(d => d.isStuff).ToList();
         foreach (var apparelDef in kind.apparelRequired)
-            pawn.apparel.Wear((Apparel)ThingMaker.MakeThing(apparelDef, apparelDef.madeFromStuff ? stuffs.RandomElement() : null));
+        {
+            var worn = (Apparel)ThingMaker.MakeThing(apparelDef, apparelDef.madeFromStuff ? stuffs.RandomElement() : null);
+            worn.TryGetComp<CompQuality>()?.SetQuality((QualityCategory)Rand.RangeInclusive(0, 6), null);
+            pawn.apparel.Wear(worn);
+        }
         kind.abilities.ForEach(pawn.abilities.GainAbility);
         return pawn;
     }

@@ -1,4 +1,4 @@
-// Stand-in for the game's world map (RimWorld.Planet): not the game. Only the type that a pawn request names.
+// Stand-in for the game's world map (RimWorld.Planet): not the game.
 namespace RimWorld.Planet;
 
 public struct PlanetTile { }

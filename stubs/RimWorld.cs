@@ -20,7 +20,17 @@ public class GeneDef : Def
     public Type geneClass = typeof(Gene);
 }
 
-public class ThoughtDef : Def { }
+public class ThoughtDef : Def
+{
+    public float durationDays;
+    public List<ThoughtStage> stages;
+}
+
+public class ThoughtStage
+{
+    public string label;
+    public float baseMoodEffect;
+}
 
 public class AbilityDef : Def
 {

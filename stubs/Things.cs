@@ -62,7 +62,6 @@ public class TickManager
     public void DoSingleTick()
     {
         TicksGame++;
-        // A thing that an earlier one destroyed this tick is skipped.
         foreach (var thing in Find.CurrentMap.things.ToList().Where(t => t.Spawned)) thing.DoTick();
     }
 }
@@ -183,7 +182,6 @@ public class Projectile : ThingWithComps
         this.usedTarget = usedTarget;
     }
 
-    // Hits on the tick after its launch.
     protected override void Tick()
     {
         base.Tick();
@@ -266,6 +264,7 @@ public static class Rand
 {
     private static System.Random random = new();
 
+    public static int Seed { set => random = new System.Random(value); }
     public static float Value => (float)random.NextDouble();
 
     public static bool Chance(float chance) => Value < chance;

@@ -34,6 +34,7 @@ public class DodgeTests
     public void SmallDodgeChance_MissesSomeHits_WithoutDanceNothingMisses()
     {
         var map = Host.NewMap();
+        Rand.Seed = 1;
         Assert.InRange(Misses(Dancer(0.2f), 90), 4, 40);
         var cloth = GenSpawn.Spawn(ThingMaker.MakeThing(ThingDef.Named("Cloth")), new IntVec3(6, 0, 5), map);
 

@@ -140,28 +140,26 @@ public class Gene
 public class Pawn_GeneTracker
 {
     private readonly Pawn pawn;
-    private XenotypeDef xenotype;
-    private readonly List<Gene> genes = new();
 
     public Pawn_GeneTracker(Pawn pawn) { this.pawn = pawn; }
 
-    public XenotypeDef Xenotype => xenotype;
-    public List<Gene> GenesListForReading => genes;
+    public XenotypeDef Xenotype { get; private set; }
+    public List<Gene> GenesListForReading { get; } = new();
 
-    public bool HasActiveGene(GeneDef geneDef) => genes.Any(g => g.def == geneDef);
+    public bool HasActiveGene(GeneDef geneDef) => GenesListForReading.Any(g => g.def == geneDef);
 
     public Gene AddGene(GeneDef geneDef, bool xenogene)
     {
         var gene = (Gene)Activator.CreateInstance(geneDef.geneClass);
         gene.def = geneDef;
         gene.pawn = pawn;
-        genes.Add(gene);
+        GenesListForReading.Add(gene);
         return gene;
     }
 
     public void SetXenotype(XenotypeDef xenotype)
     {
-        this.xenotype = xenotype;
+        Xenotype = xenotype;
         xenotype.genes.ForEach(geneDef => AddGene(geneDef, true));
     }
 }

@@ -30,9 +30,9 @@ public class HediffComp_MarySueResurrection : HediffComp
         base.Notify_PawnDied(dinfo, culprit);
 
         Pawn pawn = base.parent.pawn;
-        // A corpse that is not spawned on a map has no Map here. In that case the comp logs an
-        // error and does nothing else, so the normal corpse remains.
-        Map map = pawn.Corpse.Map;
+        // No corpse, or one that is not spawned on a map, gives no Map here. In that case the comp
+        // logs an error and does nothing else, so a normal corpse remains.
+        Map map = pawn.Corpse?.Map;
 
         if (map == null)
         {

@@ -56,9 +56,12 @@ public class Pawn : ThingWithComps
         PawnDiedOrDownedThoughtsUtility.TryGiveThoughts(this, dinfo, PawnDiedOrDownedThoughtsKind.Died);
         var map = Map;
         if (Spawned) DeSpawn();
-        Corpse = (Corpse)ThingMaker.MakeThing(ThingDef.Named("Corpse"));
-        Corpse.InnerPawn = this;
-        if (map != null) GenSpawn.Spawn(Corpse, Position, map);
+        if (map != null)
+        {
+            Corpse = (Corpse)ThingMaker.MakeThing(ThingDef.Named("Corpse"));
+            Corpse.InnerPawn = this;
+            GenSpawn.Spawn(Corpse, Position, map);
+        }
         foreach (var hediff in health.hediffSet.hediffs.ToList())
             hediff.comps.ForEach(comp => comp.Notify_PawnDied(dinfo));
     }

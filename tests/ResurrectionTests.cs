@@ -70,7 +70,7 @@ public class ResurrectionTests
     }
 
     [Fact]
-    public void CorpseWithoutMap_LogsTheErrorAndStays()
+    public void DeathWithoutCorpse_LogsTheError()
     {
         var map = Host.NewMap();
         var fairy = Fairy();
@@ -80,7 +80,7 @@ public class ResurrectionTests
         fairy.Kill(null);
 
         Assert.Equal(1, Host.LogCount("corpse didn`t have map") - errors);
-        Assert.False(fairy.Corpse.Destroyed);
+        Assert.Null(fairy.Corpse);
         Assert.Empty(map.things.OfType<Thing_MarySueCorpse>());
     }
 }

@@ -55,9 +55,9 @@ public class Pawn : ThingWithComps
         Log.Message($"{LabelShort} dies");
         PawnDiedOrDownedThoughtsUtility.TryGiveThoughts(this, dinfo, PawnDiedOrDownedThoughtsKind.Died);
         var map = Map;
-        if (Spawned) DeSpawn();
         if (map != null)
         {
+            DeSpawn();
             Corpse = (Corpse)ThingMaker.MakeThing(ThingDef.Named("Corpse"));
             Corpse.InnerPawn = this;
             GenSpawn.Spawn(Corpse, Position, map);

@@ -29,7 +29,7 @@ public class HediffComp_MarySueResurrection : HediffComp
     {
         base.Notify_PawnDied(dinfo, culprit);
 
-        Pawn pawn = base.parent.pawn;
+        Pawn pawn = parent.pawn;
         // No corpse, or one that is not spawned on a map, gives no Map here. In that case the comp
         // logs an error and does nothing else, so a normal corpse remains.
         Map map = pawn.Corpse?.Map;

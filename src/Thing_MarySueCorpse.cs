@@ -362,7 +362,7 @@ public class Thing_MarySueCorpse : ThingWithComps
         string baseText = base.GetInspectString();
         if (!resurrected && ticksUntilResurrect > 0)
         {
-            string countdownText = $"自动复活倒计时: {((int)ticksUntilResurrect).ToStringTicksToPeriod()}";
+            string countdownText = $"自动复活倒计时: {ticksUntilResurrect.ToStringTicksToPeriod()}";
             // The newline is added only when the base text is not empty, so the text never starts
             // with a blank line.
             baseText = string.IsNullOrEmpty(baseText) ? countdownText : (baseText + "\n" + countdownText);

@@ -55,8 +55,6 @@ public class CompAbilityEffect_MarySue : CompAbilityEffect
             Projectile projectile = (Projectile)ThingMaker.MakeThing(Props.bulletDef);
             GenSpawn.Spawn(projectile, shooterPos.ToIntVec3(), map);
 
-            float range = Props.range; 
-
             LocalTargetInfo launchTarget;
 
             // 中心那发命中目标
@@ -75,7 +73,7 @@ public class CompAbilityEffect_MarySue : CompAbilityEffect
 
                 // The scatter point is measured range cells from the caster, not from the target,
                 // so stray shots can end short of the target or beyond it.
-                var newPos = shooterPos + newDir * range;
+                var newPos = shooterPos + newDir * Props.range;
                 IntVec3 orgin = newPos.ToIntVec3();
 
                 launchTarget = new LocalTargetInfo(orgin);

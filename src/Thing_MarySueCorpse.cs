@@ -261,38 +261,37 @@ public class Thing_MarySueCorpse : ThingWithComps
             Log.Warning("MarySue: 原角色没穿衣服");
         }
 
-        foreach (var originalApparel in originalApparel)
+        foreach (var apparel in originalApparel)
         {
-            if (originalApparel == null)
+            if (apparel == null)
             {
-                Log.Warning($"MarySue: 原角色服饰 {originalApparel?.def?.defName ?? "null"} 无效，跳过复制");
+                Log.Warning($"MarySue: 原角色服饰 {apparel?.def?.defName ?? "null"} 无效，跳过复制");
                 continue;
             }
 
-            // stuff is the apparel's ThingDef and material is what it is made of. Items with no
-            // material are made from the def alone.
-            var stuff = originalApparel.def;
-            var material = originalApparel.Stuff;
+            // Items with no material are made from the def alone.
+            var apparelDef = apparel.def;
+            var material = apparel.Stuff;
             Apparel newApparel = null;
             if (material == null)
             {
-                Log.Message($"MarySue: 服饰 {stuff.defName} stuff不存在");
-                newApparel = (Apparel)ThingMaker.MakeThing(stuff);
+                Log.Message($"MarySue: 服饰 {apparelDef.defName} stuff不存在");
+                newApparel = (Apparel)ThingMaker.MakeThing(apparelDef);
             }
             else
             {
-                newApparel = (Apparel)ThingMaker.MakeThing(stuff, material);
+                newApparel = (Apparel)ThingMaker.MakeThing(apparelDef, material);
             }
 
             if (newApparel == null)
             {
-                Log.Warning($"MarySue: 无法生成服饰 {stuff.defName} 因为服饰不存在");
+                Log.Warning($"MarySue: 无法生成服饰 {apparelDef.defName} 因为服饰不存在");
                 continue;
             }
             
             // Quality is copied only when the original had one and the new item has a CompQuality.
             // Otherwise the new item keeps the quality it was made with.
-            if (originalApparel.TryGetQuality(out QualityCategory quality))
+            if (apparel.TryGetQuality(out QualityCategory quality))
             {
                 var compQuality = newApparel.TryGetComp<CompQuality>();
                 if (compQuality != null)

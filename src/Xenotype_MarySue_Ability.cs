@@ -74,9 +74,9 @@ public class CompAbilityEffect_MarySue : CompAbilityEffect
                 // The scatter point is measured range cells from the caster, not from the target,
                 // so stray shots can end short of the target or beyond it.
                 var newPos = shooterPos + newDir * Props.range;
-                IntVec3 orgin = newPos.ToIntVec3();
+                IntVec3 scatterCell = newPos.ToIntVec3();
 
-                launchTarget = new LocalTargetInfo(orgin);
+                launchTarget = new LocalTargetInfo(scatterCell);
 
             }
 

@@ -7,7 +7,6 @@
 using HarmonyLib;
 using RimWorld;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using Verse;
 

@@ -250,7 +250,6 @@ public class PawnGenerationRequest
 
 public static class PawnGenerator
 {
-    private const long TicksPerYear = 3600000;
     private static readonly string[] FirstNames = { "Ann", "Bea", "Cai", "Dora", "Eli", "Finn", "Gale", "Hana" };
     private static readonly string[] LastNames = { "Moss", "Reed", "Stone", "Vale", "Wren" };
 
@@ -262,8 +261,8 @@ public static class PawnGenerator
         pawn.SetFaction(request.Faction);
         pawn.gender = request.FixedGender ?? (Rand.Chance(0.5f) ? Gender.Male : Gender.Female);
         float age = request.FixedBiologicalAge ?? Rand.RangeInclusive(18, 50);
-        pawn.ageTracker.AgeBiologicalTicks = (long)(age * TicksPerYear);
-        pawn.ageTracker.AgeChronologicalTicks = (long)((request.FixedChronologicalAge ?? age) * TicksPerYear);
+        pawn.ageTracker.AgeBiologicalTicks = (long)(age * GenDate.TicksPerYear);
+        pawn.ageTracker.AgeChronologicalTicks = (long)((request.FixedChronologicalAge ?? age) * GenDate.TicksPerYear);
         if (request.ForcedXenotype != null) pawn.genes.SetXenotype(request.ForcedXenotype);
         var first = FirstNames.RandomElement();
         pawn.Name = new NameTriple(first, first, LastNames.RandomElement());

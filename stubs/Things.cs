@@ -252,6 +252,8 @@ public static class GenCollection
 
 public static class GenDate
 {
+    public const int TicksPerYear = 3600000;
+
     public static string ToStringTicksToPeriod(this int numTicks)
     {
         int days = numTicks / 60000;
